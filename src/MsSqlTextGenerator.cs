@@ -20,5 +20,45 @@ namespace ObviRex.Data
         {
             return base.ProcessExpression(bin);
         }
+
+        /// <summary>
+        /// SQL Server writes an identity column as IDENTITY(seed, step).
+        /// </summary>
+        protected override string ColumnAutoincrement()
+        {
+            return "IDENTITY(1,1)";
+        }
+
+        protected override string ProcessColumnDefine(ColumnDefine columnDefine)
+        {
+            columnDefine.Comment = null;//SQL Server不支持在列定义中添加注释.
+            return base.ProcessColumnDefine(columnDefine);
+        }
+
+        /// <summary>
+        /// SQL Server's names for the types whose GSQL names it lacks; the rest fall back to the base.
+        /// </summary>
+        protected override string ProcessDataType(DataType dataType)
+        {
+            switch (dataType)
+            {
+                case DataType.Long:
+                    return "BIGINT";
+                case DataType.Boolean:
+                    return "BIT";
+                case DataType.Text:
+                    return "NVARCHAR(MAX)";
+                case DataType.Binary:
+                    return "VARBINARY(MAX)";
+                case DataType.Guid:
+                    return "UNIQUEIDENTIFIER";
+            }
+            return base.ProcessDataType(dataType);
+        }
+
+        protected override string ProcessExpression(BooleanExpression BO)
+        {
+            return BO.Content ? "1" : "0";
+        }
     }
 }

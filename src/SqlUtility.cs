@@ -289,7 +289,7 @@ namespace ObviRex.Data
         /// <returns></returns>
         public static Type DbTypeToCLRType(DbType dbtype)
         {
-            // Any DbType not listed below, for example Byte or Xml, returns typeof(DBNull).
+            // Any DbType not listed below, for example Xml, returns typeof(DBNull).
             Type clrtype = typeof(DBNull);
             switch (dbtype)
             {
@@ -334,8 +334,12 @@ namespace ObviRex.Data
                     clrtype = typeof(Int16);
                     break;
 
-                case DbType.SByte:
+                case DbType.Byte:
                     clrtype = typeof(Byte);
+                    break;
+
+                case DbType.SByte:
+                    clrtype = typeof(SByte);
                     break;
 
                 case DbType.Object:

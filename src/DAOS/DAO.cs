@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using ObviRex.Data.Codes;
 using ObviRex.Data;
 using ObviRex.Data.GSQL;
 

@@ -21,12 +21,12 @@ namespace ObviRex.Data.DAOS
         public static string Generate(string schemaCreate,string name)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(spc(1)+"public class "+ name+ "DAL:ObviRex.Data.DAL.DAL_Base");
+            sb.AppendLine(spc(1)+"public class "+ name+ "DAL:ObviRex.Data.DAOS.DAO");
             sb.AppendLine(spc(1) + "{");
             sb.AppendLine(spc(2) + "public " + name + "DAL(Database p_db, int p_userid) : base(p_db, p_userid) { }");
-            // The generated override points CreateSchema at the lower-cased name plus ".txt", so
-            // "Order" becomes "order.txt".
-            sb.AppendLine(spc(2) + "public override void CreateSchema(string schemaFile = \"\"){base.CreateSchema(\"" +name.ToLower()+".txt\");}");
+            // The generated override points InitScriptFileName at the lower-cased name plus ".txt",
+            // so "Order" becomes "order.txt".
+            sb.AppendLine(spc(2) + "protected override string InitScriptFileName => \"" + name.ToLower() + ".txt\";");
             GSQLAnalyzer analyzer = new GSQLAnalyzer(schemaCreate);
             var stts = analyzer.ReadStatements();
             if(stts!=null)
@@ -99,9 +99,9 @@ namespace ObviRex.Data.DAOS
             // resolTable's.
             string insertsql=CreateInsertSql(cts,out hasauto);
             StringBuilder sb = new StringBuilder();
-            // Passing pk removes the primary key from the parameters, so the insert method never
-            // takes the key as an argument.
-            var arg = getArgList(out string obj,colswithType, pk);
+            // The primary key is left out of the parameters only when the insert SQL leaves it out,
+            // that is when it is auto-increment.
+            var arg = getArgList(out string obj,colswithType, Array.IndexOf(cols, pk) < 0 ? pk : null);
             // A table with an auto-increment column gets an int return carrying the new id;
             // otherwise the method returns void.
             sb.AppendLine(spc(2) + $"public "+(hasauto? "int": "void") + " Insert" + tableName + "("+arg+")");
@@ -326,6 +326,7 @@ namespace ObviRex.Data.DAOS
                                 tname = "byte[]";
                                 break;
                             case DataType.DateTime:
+                            case DataType.Date:
                             case DataType.Time:
                                 tname = "DateTime" + (cds.Nullable ? "?" : "");
                                 break;

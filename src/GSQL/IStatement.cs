@@ -1,0 +1,9 @@
+namespace ObviRex.Data.GSQL
+{
+    /// <summary>
+    /// GSQL语句
+    /// </summary>
+    public interface IStatement
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ObviRex.Data
+{
+    /// <summary>
+    /// 查询条件。
+    /// </summary>
+    public interface IQueryCondition
+    {
+        string ToText();
+    }
+}

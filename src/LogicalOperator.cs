@@ -1,0 +1,11 @@
+namespace ObviRex.Data
+{
+    /// <summary>
+    /// 逻辑操作符。
+    /// </summary>
+    public enum LogicalOperator
+    {
+        And,
+        Or
+    }
+}
