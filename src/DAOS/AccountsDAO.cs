@@ -98,8 +98,7 @@ namespace ObviRex.Data.DAOS
             {
                 throw new Exception("角色Id不能为0且不能小于0.");
             }
-            var clv = Math.Log(roleid, 2);
-            if (clv != Math.Ceiling(clv))
+            if ((roleid & (roleid - 1)) != 0)
             {
                 throw new Exception("角色Id必须是2的N次方。");
             }
