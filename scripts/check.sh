@@ -2,6 +2,7 @@
 # 一条命令：装好并启动 MariaDB，建测试用户，然后跑全部测试。以 root 运行。
 set -euo pipefail
 cd "$(dirname "$0")/.."
+export PATH="$PATH:/usr/sbin:/sbin"
 ping() { mariadb-admin ping >/dev/null 2>&1; }
 
 if ! command -v mariadbd >/dev/null; then
