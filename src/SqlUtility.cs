@@ -149,7 +149,7 @@ namespace ObviRex.Data
                             else
                             {
                                 //尝试使用目标类型的静态Parse方法
-                                MethodInfo parse = type.GetMethod("Parse", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+                                MethodInfo parse = type.GetMethod("Parse", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, new[] { typeof(string) }, null);
                                 // The source is handed to Parse as its ToString() text.
                                 if (parse != null)
                                 {
@@ -224,6 +224,7 @@ namespace ObviRex.Data
                         // Booleans are written as 1 or 0 to suit bit columns.
                         return ((bool)value) ? "1" : "0";
                     case TypeCode.SByte:
+                    case TypeCode.Byte:
                     case TypeCode.Int16:
                     case TypeCode.UInt16:
                     case TypeCode.Int32:

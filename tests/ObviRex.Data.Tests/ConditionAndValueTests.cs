@@ -116,6 +116,7 @@ namespace ObviRex.Data.Tests
                 SqlUtility.ConvertToTSqlText(false), SqlUtility.ConvertToTSqlText(Color.Blue),
                 SqlUtility.ConvertToTSqlText(null), SqlUtility.ConvertToTSqlText(DBNull.Value), SqlUtility.ConvertToTSqlText('c')));
             Assert.Equal("0x0A1BFF", SqlUtility.ConvertToTSqlText(new byte[] { 0x0A, 0x1B, 0xFF }));
+            Assert.Equal("7", SqlUtility.ConvertToTSqlText((byte)7));
         }
 
         [Fact]
@@ -127,6 +128,7 @@ namespace ObviRex.Data.Tests
             Assert.Equal(5, SqlUtility.ConvertToTargetType<int?>("5"));
             Assert.Null(SqlUtility.ConvertToTargetType(DBNull.Value, typeof(int?)));
             Assert.Null(SqlUtility.ConvertToTargetType<int?>(DBNull.Value));
+            Assert.Equal(DateTime.Today.AddHours(9.5), SqlUtility.ConvertToTargetType<DateTime>(TimeSpan.FromHours(9.5)));
             var ex = Assert.Throws<Exception>(() => SqlUtility.ConvertToTargetType<StringBuilder>(5));
             Assert.StartsWith("暂不支持的转换", ex.Message);
         }

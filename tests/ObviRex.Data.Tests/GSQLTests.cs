@@ -117,7 +117,7 @@ namespace ObviRex.Data.Tests
         public void GeneratedDalCompilesAndRuns()
         {
             string schema = "CREATE TABLE Item(code VARCHAR(20) PRIMARY KEY, qty INT NOT NULL, price DECIMAL(10,2), "
-                + "at DATETIME, pic BINARY, g GUID, ok BOOLEAN); CREATE TABLE Log(id INT PRIMARY KEY AUTO_INCREMENT, msg TEXT)";
+                + "at DATETIME, pic BINARY, g GUID, ok BOOLEAN, tm TIME); CREATE TABLE Log(id INT PRIMARY KEY AUTO_INCREMENT, msg TEXT)";
             string src = "using System; using ObviRex.Data; namespace Gen {" + DAOCreator.Generate(schema, "Shop")
                 + DAOCreator.Generate(typeof(Database).Assembly, "ObviRex.Data.DAOS.config.txt", "Config") + "}";
             var refs = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
@@ -134,7 +134,7 @@ namespace ObviRex.Data.Tests
                 var m = dal.GetMethod(method);
                 return m.ReturnType.Name + "(" + string.Join(",", m.GetParameters().Select(a => a.Name)) + ")";
             }
-            Assert.Equal("Void(code,qty,price,at,pic,g,ok)", Args(shop, "InsertItem"));
+            Assert.Equal("Void(code,qty,price,at,pic,g,ok,tm)", Args(shop, "InsertItem"));
             Assert.Equal("Int32(msg)", Args(shop, "InsertLog"));
             Assert.Equal("Void(cfgKey,cfgValue)", Args(asm.GetType("Gen.ConfigDAL"), "InsertSys_Configs"));
             Assert.Equal(typeof(DAO), shop.BaseType);
@@ -144,11 +144,11 @@ namespace ObviRex.Data.Tests
             Db.Value.ExecuteNonQuery(new GSQLCommandScript(schema));
             object dal = Activator.CreateInstance(shop, Db.Value, 0);
             var at = new DateTime(2024, 5, 6, 7, 8, 9);
-            shop.GetMethod("InsertItem").Invoke(dal, new object[] { "A1", 3, 2.5, at, new byte[] { 1, 2 }, null, true });
+            shop.GetMethod("InsertItem").Invoke(dal, new object[] { "A1", 3, 2.5, at, new byte[] { 1, 2 }, null, true, at });
             Assert.Equal(1, shop.GetMethod("InsertLog").Invoke(dal, new object[] { "b" }));
-            shop.GetMethod("UpdateItem").Invoke(dal, new object[] { "A1", 4, 2.5, at, new byte[] { 1, 2 }, null, true });
+            shop.GetMethod("UpdateItem").Invoke(dal, new object[] { "A1", 4, 2.5, at, new byte[] { 1, 2 }, null, true, at });
             object item = shop.GetMethod("GetItem").Invoke(dal, new object[] { "A1" });
-            Assert.Equal("A1|4|2.5|" + at + "|System.Byte[]||True", string.Join("|", item.GetType().GetProperties().Select(q => q.GetValue(item))));
+            Assert.Equal("A1|4|2.5|" + at + "|System.Byte[]||True|" + DateTime.Today.Add(at.TimeOfDay), string.Join("|", item.GetType().GetProperties().Select(q => q.GetValue(item))));
             Assert.Equal(1, shop.GetMethod("DeleteItem").Invoke(dal, new object[] { "A1" }));
         }
     }
