@@ -1,4 +1,5 @@
 using System.Data.Common;
+using System.Runtime.InteropServices;
 
 namespace ObviRex.Data
 {
@@ -67,8 +68,9 @@ namespace ObviRex.Data
         }
 
         /// <summary>
-        /// The callback runs before the check, so it fires even when Dispose throws for a
-        /// transaction that was never committed or rolled back.
+        /// The callback and the release run before the check, so both happen even when Dispose
+        /// throws for a transaction that was never committed or rolled back. While an exception
+        /// is already leaving the using block, Dispose does not throw over it.
         /// </summary>
         public void Dispose()
         {
@@ -76,14 +78,14 @@ namespace ObviRex.Data
                 return;
             hasDisposed = true;
             whendispose?.Invoke();
-            if (!hascommited && !hasrollbacked)
-            {
-                throw new System.Exception("事务在释放前尚未提交或回滚。");
-            }
             if (tran != null)
             {
                 tran.Dispose();
                 tran = null;
+            }
+            if (!hascommited && !hasrollbacked && Marshal.GetExceptionPointers() == System.IntPtr.Zero)
+            {
+                throw new System.Exception("事务在释放前尚未提交或回滚。");
             }
         }
     }

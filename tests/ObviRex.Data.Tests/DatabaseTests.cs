@@ -88,6 +88,17 @@ namespace ObviRex.Data.Tests
             tran = db.BeginTransaction();
             db.ExecuteNonQuery(insert, new { n = "d" });
             Assert.Equal("事务在释放前尚未提交或回滚。", Assert.Throws<Exception>(() => tran.Dispose()).Message);
+            Assert.Null(tran.Transaction);
+            // An exception leaving the using block is not masked by the dispose rule.
+            void Fail()
+            {
+                using (db.BeginTransaction())
+                {
+                    db.ExecuteNonQuery(insert, new { n = "e" });
+                    throw new InvalidOperationException();
+                }
+            }
+            Assert.Throws<InvalidOperationException>(Fail);
 
             Assert.Equal("c", db.ExecuteString("SELECT GROUP_CONCAT(Name) FROM t_tran"));
         }
