@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using ObviRex.Data.GSQL;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ObviRex.Data.DAOS
 {
@@ -147,7 +148,7 @@ namespace ObviRex.Data.DAOS
             if (!haspk) return "";
             // colswithType always holds pk here because pk is only set from a column that was
             // added to it.
-            string arg = colswithType[pk] + " " + pk;
+            string arg = string.Join(",", pk.Split(',').Select(k => colswithType[k] + " " + k));
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(spc(2) + "public int Delete" + tableName + "("+ arg+")");
             sb.AppendLine(spc(2) + "{");
@@ -163,7 +164,7 @@ namespace ObviRex.Data.DAOS
             resolTable(cts, out string tableName, out bool hasauto, out string pk, out var cols, out var colswithType);
             string sql = CreateSelectSql(cts, out bool haspk);
             if (!haspk) return "";
-            string arg = colswithType[pk] + " " + pk;
+            string arg = string.Join(",", pk.Split(',').Select(k => colswithType[k] + " " + k));
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(spc(2) + "public " + tableName+ "Model Get" + tableName + "(" + arg + ")");
             sb.AppendLine(spc(2) + "{");
@@ -239,7 +240,7 @@ namespace ObviRex.Data.DAOS
                 list.Add("`" + col + "`=@" + col);
             }
             sb.Append(string.Join(",", list));
-            sb.Append($" WHERE `"+pk+"`=@"+pk+";");
+            sb.Append(" WHERE " + pkWhere(pk) + ";");
             #endregion
             return sb.ToString();
         }
@@ -251,7 +252,7 @@ namespace ObviRex.Data.DAOS
             if (!haspk) return null;
             var sb = new StringBuilder();
             sb.Append("DELETE FROM `" + tableName + "`");
-            sb.Append($" WHERE `" + pk + "`=@" + pk + ";");
+            sb.Append(" WHERE " + pkWhere(pk) + ";");
             #endregion
             return sb.ToString();
         }
@@ -269,7 +270,7 @@ namespace ObviRex.Data.DAOS
             }
             var sb = new StringBuilder();
             sb.Append("SELECT " + string.Join(",", sb_set) + " FROM `" + tableName + "`");
-            sb.Append($" WHERE `" + pk + "`=@" + pk + ";");
+            sb.Append(" WHERE " + pkWhere(pk) + ";");
             #endregion
             return sb.ToString();
         }
@@ -284,8 +285,7 @@ namespace ObviRex.Data.DAOS
         /// <param name="colswithType"></param>
         private static void resolTable(CreateTableStatement cts, out string tableName, out bool hasauto,out string pk, out string [] cols, out Dictionary<string, string> colswithType)
         {
-            // When several columns are marked primary key, the last one wins; composite keys
-            // collapse to a single column.
+            // When several columns are marked primary key, pk lists them all, joined by commas.
             hasauto = false;
             tableName = cts.Table.Name;
             var clist = new List<string>();
@@ -348,11 +348,18 @@ namespace ObviRex.Data.DAOS
                         }
                         if (cds.IsPrimaryKey)
                         {
-                            pk = cds.Name.Name;
+                            pk = pk == null ? cds.Name.Name : pk + "," + cds.Name.Name;
                         }
                     }
                 }
             cols = clist.ToArray();
+        }
+        /// <summary>
+        /// 主键条件，多列主键以AND连接
+        /// </summary>
+        private static string pkWhere(string pk)
+        {
+            return string.Join(" AND ", pk.Split(',').Select(k => "`" + k + "`=@" + k));
         }
         /// <summary>
         /// 读取资源文件，要求文件为内嵌

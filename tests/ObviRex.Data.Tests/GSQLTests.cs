@@ -150,6 +150,10 @@ namespace ObviRex.Data.Tests
             object item = shop.GetMethod("GetItem").Invoke(dal, new object[] { "A1" });
             Assert.Equal("A1|4|2.5|" + at + "|System.Byte[]||True|" + DateTime.Today.Add(at.TimeOfDay), string.Join("|", item.GetType().GetProperties().Select(q => q.GetValue(item))));
             Assert.Equal(1, shop.GetMethod("DeleteItem").Invoke(dal, new object[] { "A1" }));
+            // Every column of a composite key is an argument and a filter.
+            string pair = DAOCreator.Generate("CREATE TABLE Pair(a INT PRIMARY KEY, b INT PRIMARY KEY, c INT)", "P");
+            Assert.Contains("public int DeletePair(int a,int b)", pair);
+            Assert.Equal(4, pair.Split("WHERE `a`=@a AND `b`=@b;").Length);
         }
     }
 }
