@@ -103,8 +103,8 @@ namespace ObviRex.Data.DAOS
                 throw new Exception("角色Id必须是2的N次方。");
             }
             string sql = @"INSERT INTO `Account_Roles`(`Id`,`Name`)VALUES(@Id,@Name);SELECT LAST_INSERT_ID();";
-            int lid = db.ExecuteInt32(sql, new { Id = roleid, Name = rolename });
-            return lid;
+            db.ExecuteNonQuery(sql, new { Id = roleid, Name = rolename });
+            return roleid;
         }
 
         public void DeleteRole(int roleid)

@@ -69,7 +69,7 @@ namespace ObviRex.Data.DAOS
         {
             // SQL "= NULL" never matches, so null folderid or tag switches to an IS NULL test
             // instead of binding a parameter.
-            var sql_txt = "SELECT `fileid` FROM `Server_Files` WHERE " + (folderid.HasValue ? "`folderid`=@folderid" : "`folderid` is NULL") + " AND `hash`=@hash AND " + (tag == null ? "`tag` is NULL" : "`tag`=@tag") + ";";
+            var sql_txt = "SELECT `fileid` FROM `Server_Files` WHERE " + (folderid.HasValue ? "`folderid`=@folderid" : "`folderid` is NULL") + " AND `hash`=@hash AND `isDelete`=FALSE AND " + (tag == null ? "`tag` is NULL" : "`tag`=@tag") + ";";
             fileid = db.ExecuteScalar<int?>(sql_txt, new { hash, folderid, tag });
             return fileid.HasValue;
         }

@@ -59,7 +59,7 @@ namespace ObviRex.Data.Tests
             var dao = new AccountsDAO(db, -1);
             foreach (int r in new[] { 1, 2, 4 })
             {
-                dao.InsertRole(r, "role" + r);
+                Assert.Equal(r, dao.InsertRole(r, "role" + r));
             }
             Throws("2的N次方", () => dao.InsertRole(3, "bad"));
             Throws("不能为0", () => dao.InsertRole(0, "bad"));
@@ -220,6 +220,7 @@ namespace ObviRex.Data.Tests
             m = dao.GetServerFile(f1);
             Assert.True(m.isDelete);
             Assert.NotNull(m.deleteTime);
+            Assert.False(dao.ExistsFileHash(null, "h1", null, out found));
 
             Assert.Equal(new[] { f1, f3 }, dao.GetServerFiles(new[] { f1, f3 }).Select(x => x.fileid).OrderBy(i => i));
             Assert.Empty(dao.GetServerFiles(new int[0]));
