@@ -46,16 +46,16 @@ namespace ObviRex.Data
             return float.Parse(money.Value);
         }
         /// <summary>
-        /// Parsing fails for a fraction: Money(2.5) to int throws FormatException.
+        /// A fraction is cut off: Money(2.5) to int gives 2.
         /// </summary>
         public static implicit operator int(Money money)
         {
             // A default Money has a null Value, so every conversion of it throws.
-            return int.Parse(money.Value);
+            return (int)decimal.Parse(money.Value);
         }
         public static implicit operator long(Money money)
         {
-            return long.Parse(money.Value);
+            return (long)decimal.Parse(money.Value);
         }
     }
 }

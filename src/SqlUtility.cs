@@ -6,6 +6,7 @@ using System.Data;
 using System.Reflection;
 using System.ComponentModel;
 using System.Collections;
+using System.Globalization;
 
 namespace ObviRex.Data
 {
@@ -181,7 +182,7 @@ namespace ObviRex.Data
 
             // Enums are written as their numeric value, so a member with value 3 becomes 3.
             if (type.IsEnum)
-                return Convert.ToInt64(value).ToString();
+                return Convert.ToInt64(value).ToString(CultureInfo.InvariantCulture);
 
             string content = null;
 
@@ -234,12 +235,12 @@ namespace ObviRex.Data
                     case TypeCode.Single:
                     case TypeCode.Double:
                     case TypeCode.Decimal:
-                        // Numbers are left unquoted and formatted with the current culture.
-                        return Convert.ToString(value);
+                        // Numbers are left unquoted and formatted with the invariant culture.
+                        return Convert.ToString(value, CultureInfo.InvariantCulture);
                     case TypeCode.DateTime:
                         DateTime temp = (DateTime)value;
                         // Precision is to the second; fractional seconds are dropped.
-                        content = temp.ToString("yyyy-MM-dd HH:mm:ss");
+                        content = temp.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                         break;
                     default:
                         throw new Exception("转换StringSqlValue时遇到无法识别的类型：" + typeCode.ToString());
@@ -353,7 +354,7 @@ namespace ObviRex.Data
                     break;
 
                 case DbType.Currency:
-                    clrtype = typeof(Double);
+                    clrtype = typeof(Decimal);
                     break;
 
                 case DbType.Binary:

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlTypes;
+using System.Globalization;
 using System.Text;
 using Xunit;
 
@@ -104,7 +105,8 @@ namespace ObviRex.Data.Tests
             Assert.Equal(2.5m, (decimal)m);
             Assert.Equal(2.5, (double)m);
             Assert.Equal(7L, (long)new Money(7));
-            Assert.Throws<FormatException>(() => (int)m);
+            Assert.Equal(2, (int)m);
+            Assert.Equal(2L, (long)m);
         }
 
         [Fact]
@@ -117,6 +119,20 @@ namespace ObviRex.Data.Tests
                 SqlUtility.ConvertToTSqlText(null), SqlUtility.ConvertToTSqlText(DBNull.Value), SqlUtility.ConvertToTSqlText('c')));
             Assert.Equal("0x0A1BFF", SqlUtility.ConvertToTSqlText(new byte[] { 0x0A, 0x1B, 0xFF }));
             Assert.Equal("7", SqlUtility.ConvertToTSqlText((byte)7));
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                // Comma decimals and a U+2212 minus sign; a Buddhist calendar.
+                CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+                Assert.Equal("2.5 -3 -1", string.Join(" ", SqlUtility.ConvertToTSqlText(2.5),
+                    SqlUtility.ConvertToTSqlText(-3), SqlUtility.ConvertToTSqlText(DAOS.UserStatus.Blocked)));
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                Assert.Equal("'2024-03-05 14:07:09'", SqlUtility.ConvertToTSqlText(new DateTime(2024, 3, 5, 14, 7, 9)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
