@@ -112,10 +112,7 @@ namespace ObviRex.Data
                         // converter.
                         try
                         {
-                            object nullableResult;
-                            nullableResult = Convert.ChangeType(obj, type);
-                            result = nullableResult;
-                            return result;
+                            return Convert.ChangeType(obj, type);
                         }
                         catch (Exception)
                         {

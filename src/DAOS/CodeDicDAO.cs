@@ -72,7 +72,7 @@ namespace ObviRex.Data.DAOS
         public string GetCodeDicValue(string dicname, string dickey)
         {
             int? dicid = GetCodeDicId(dicname);
-            if ((dicid != null))
+            if (dicid != null)
             {
                 string sql = @"SELECT `dicvalue` FROM `CodeDic_Values` WHERE `dicid`=@dicid AND `dickey`=@dickey;";
                 return db.ExecuteString(sql, new { dicid, dickey });
