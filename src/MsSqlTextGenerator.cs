@@ -56,9 +56,9 @@ namespace ObviRex.Data
             return base.ProcessDataType(dataType);
         }
 
-        protected override string ProcessExpression(BooleanExpression BO)
+        protected override string ProcessExpression(BooleanExpression boolean)
         {
-            return BO.Content ? "1" : "0";
+            return boolean.Content ? "1" : "0";
         }
     }
 }

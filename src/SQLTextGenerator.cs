@@ -145,9 +145,9 @@ namespace ObviRex.Data
             return ProcessExpression(bin.Left) + " " + bin.Operator + " " + ProcessExpression(bin.Right);
         }
 
-        protected virtual string ProcessExpression(BooleanExpression BO)
+        protected virtual string ProcessExpression(BooleanExpression boolean)
         {
-            return BO.Content ? "TRUE" : "FALSE";
+            return boolean.Content ? "TRUE" : "FALSE";
         }
 
         /// <summary>

@@ -44,10 +44,10 @@ namespace ObviRex.Data
             }
             return base.ProcessDataType(dataType);
         }
-        protected override string ProcessExpression(BooleanExpression BO)
+        protected override string ProcessExpression(BooleanExpression boolean)
         {
             // SQLite has no boolean literal here, so true becomes 1 and false becomes 0.
-            return BO.Content ? "1" : "0";
+            return boolean.Content ? "1" : "0";
         }
 
         protected override NativeSQLCommandScript ProcessStatement(CreateTableStatement statement)

@@ -7,7 +7,7 @@ namespace ObviRex.Data.Lexing
     /// </summary>
     public class Parser
     {
-        public Parser(string sou) : this(new Lexer(sou))
+        public Parser(string source) : this(new Lexer(source))
         {
         }
 
