@@ -205,17 +205,17 @@ namespace ObviRex.Data.DAOS
             sb.Append("INSERT INTO ");
             sb.Append("`" + tableName + "`");
             sb.Append("(");
-            var list2 = new List<string>();
-            var list = new List<string>();
+            var columnList = new List<string>();
+            var parameterList = new List<string>();
             // cols excludes auto-increment columns, so the database supplies their values.
             foreach (var col in cols)
             {
-                list2.Add("`" + col + "`");
-                list.Add("@" + col);
+                columnList.Add("`" + col + "`");
+                parameterList.Add("@" + col);
             }
-            sb.Append(string.Join(",", list2));
+            sb.Append(string.Join(",", columnList));
             sb.Append(")VALUES(");
-            sb.Append(string.Join(",", list));
+            sb.Append(string.Join(",", parameterList));
             sb.Append(");");
             if (hasauto)
                 sb.Append("SELECT LAST_INSERT_ID();");
@@ -262,14 +262,14 @@ namespace ObviRex.Data.DAOS
             resolTable(cts, out string tableName, out bool hasauto, out string pk, out var cols, out var colswithType);
             haspk = !string.IsNullOrEmpty(pk);
             if (!haspk) return null;
-            var sb_set = new List<string>();
+            var columnList = new List<string>();
             // Unlike insert and update, select uses every column, auto-increment ones included.
             foreach (var col in colswithType.Keys)
             {
-                sb_set.Add("`" + col + "`");
+                columnList.Add("`" + col + "`");
             }
             var sb = new StringBuilder();
-            sb.Append("SELECT " + string.Join(",", sb_set) + " FROM `" + tableName + "`");
+            sb.Append("SELECT " + string.Join(",", columnList) + " FROM `" + tableName + "`");
             sb.Append(" WHERE " + pkWhere(pk) + ";");
             #endregion
             return sb.ToString();

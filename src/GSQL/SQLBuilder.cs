@@ -56,18 +56,18 @@ namespace ObviRex.Data.GSQL
             StringBuilder sb = new StringBuilder("INSERT INTO ");
             sb.Append(sqlTextGenerator.SafetiyName(table));
             sb.Append('(');
-            List<string> list = new List<string>(columns.Length);
-            List<string> list2 = new List<string>(columns.Length);
+            List<string> columnList = new List<string>(columns.Length);
+            List<string> parameterList = new List<string>(columns.Length);
             foreach (var column in columns)
             {
-                list.Add(sqlTextGenerator.SafetiyName(column));
+                columnList.Add(sqlTextGenerator.SafetiyName(column));
                 // Parameter names use the raw column name while the column list uses the
                 // generator's quoted form, so callers bind parameters by the plain names.
-                list2.Add("@" + column);
+                parameterList.Add("@" + column);
             }
-            sb.Append(string.Join(',', list));
+            sb.Append(string.Join(',', columnList));
             sb.Append(")VALUES(");
-            sb.Append(string.Join(',', list2));
+            sb.Append(string.Join(',', parameterList));
             sb.Append(");");
             return sb.ToString();
         }
