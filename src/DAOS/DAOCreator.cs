@@ -148,7 +148,7 @@ namespace ObviRex.Data.DAOS
             if (!haspk) return "";
             // colswithType always holds pk here because pk is only set from a column that was
             // added to it.
-            string arg = string.Join(",", pk.Split(',').Select(k => colswithType[k] + " " + k));
+            string arg = pkArgs(pk, colswithType);
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(spc(2) + "public int Delete" + tableName + "("+ arg+")");
             sb.AppendLine(spc(2) + "{");
@@ -164,7 +164,7 @@ namespace ObviRex.Data.DAOS
             resolTable(cts, out string tableName, out bool hasauto, out string pk, out var cols, out var colswithType);
             string sql = CreateSelectSql(cts, out bool haspk);
             if (!haspk) return "";
-            string arg = string.Join(",", pk.Split(',').Select(k => colswithType[k] + " " + k));
+            string arg = pkArgs(pk, colswithType);
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(spc(2) + "public " + tableName+ "Model Get" + tableName + "(" + arg + ")");
             sb.AppendLine(spc(2) + "{");
@@ -360,6 +360,13 @@ namespace ObviRex.Data.DAOS
         private static string pkWhere(string pk)
         {
             return string.Join(" AND ", pk.Split(',').Select(k => "`" + k + "`=@" + k));
+        }
+        /// <summary>
+        /// 主键参数列表，例如int a,int b
+        /// </summary>
+        private static string pkArgs(string pk, Dictionary<string, string> colswithType)
+        {
+            return string.Join(",", pk.Split(',').Select(k => colswithType[k] + " " + k));
         }
         /// <summary>
         /// 读取资源文件，要求文件为内嵌
